@@ -132,9 +132,10 @@ namespace TeamshareServer
                         case EkitEnumerations.NETWORK_PACKET.USER_LEAVE:
                             onDesk = false;
                             break;
+                        case EkitEnumerations.NETWORK_PACKET.USER_REMOVE:
+                            // The session ends; finally closes the socket.
+                            return;
                     }
-                    if (type == (int)EkitEnumerations.NETWORK_PACKET.USER_REMOVE)
-                        break;
                 }
             }
             catch (Exception)
