@@ -133,22 +133,45 @@ namespace TeamConnect.Tests
         public void ServerStop_RaisesErrorCallbackThroughKeepAlive()
         {
             int failed = 0;
-            int id = Connect(null, connectionId => failed = connectionId);
+            int calls = 0;
+            int id = Connect(null, connectionId =>
+            {
+                failed = connectionId;
+                // The first call holds the keep-alive pass while another connection is made.
+                if (++calls == 1)
+                    Thread.Sleep(500);
+            });
             m_Server.Server.Stop();
             Assert.True(TestServer.WaitFor(() => failed == id));
+            using (TestServer other = new TestServer("secret"))
+            {
+                int second = Network.Instance.Connect("127.0.0.1", other.Server.Port, "secret", null, null);
+                Assert.True(TestServer.WaitFor(() => calls > 1));
+                Network.Instance.Disconnect(second);
+            }
             Network.Instance.Disconnect(id);
         }
 
         [Fact]
-        public void Packet_ShortReadIsFalse()
+        public void Packet_ReadsAPacketSentInPieces_AndACutOneIsFalse()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             using (TcpClient client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
             using (Socket peer = listener.AcceptSocket())
             {
-                client.Client.Send(new byte[8]);
+                byte[] package = new byte[16];
+                package[0] = 9;
+                package[12] = 7;
                 int type, codeA, codeB, codeC;
+                client.Client.Send(package, 0, 8, SocketFlags.None);
+                new Thread(() => { Thread.Sleep(200); client.Client.Send(package, 8, 8, SocketFlags.None); }).Start();
+                Assert.True(Packet.Receive(peer, out type, out codeA, out codeB, out codeC));
+                Assert.Equal(9, type);
+                Assert.Equal(7, codeC);
+
+                client.Client.Send(new byte[8]);
+                client.Client.Shutdown(SocketShutdown.Send);
                 Assert.False(Packet.Receive(peer, out type, out codeA, out codeB, out codeC));
             }
             listener.Stop();

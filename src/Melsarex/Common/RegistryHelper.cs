@@ -36,12 +36,14 @@ namespace Melsarex.Common
                         key = subKey.OpenSubKey(regKey, true);
                         if (key == null)
                             key = subKey.CreateSubKey(regKey);
+                        subKey.Close();
                         subKey = key;
                     }
                 }
 
                 //set value
                 key.SetValue(keyName, value);
+                key.Close();
             }
             catch (Exception)
             {
@@ -77,6 +79,7 @@ namespace Melsarex.Common
                         key = subKey.OpenSubKey(regKey, true);
                         if (key == null)
                             key = subKey.CreateSubKey(regKey);
+                        subKey.Close();
                         subKey = key;
                     }
                 }
@@ -90,6 +93,7 @@ namespace Melsarex.Common
                     key.SetValue(keyName, defaultValue);
                     value = defaultValue;
                 }
+                key.Close();
 
                 // Non-string values come back as text; a DWORD 5 returns "5".
                 return value.ToString();
@@ -120,7 +124,9 @@ namespace Melsarex.Common
                     {
                         // Unlike SetKey and GetKey, a missing subkey is not created; the call
                         // returns false.
-                        key = key.OpenSubKey(regKey, true);
+                        RegistryKey subKey = key.OpenSubKey(regKey, true);
+                        key.Close();
+                        key = subKey;
                         if (key == null)
                             return false;
                     }
@@ -132,6 +138,7 @@ namespace Melsarex.Common
                 {
                     key.DeleteValue(keyName.Trim());
                 }
+                key.Close();
 
                 return true;
             }

@@ -54,9 +54,12 @@ namespace Melsarex.Teamshare
             Connection connection = new Connection(IPAddress, port, passwd, leaveEventCallback, netWorkErrorCallback);
             if (connection.IsValidConnection)
             {
-                // This Add is not under the lock that Disconnect and the keep-alive use, so it can
-                // run while the timer thread is looping over the list.
-                m_ConnectionList.Add(connection);
+                // Under the lock that Disconnect and the keep-alive use, so it waits while the timer
+                // thread is looping over the list.
+                lock (m_ConnectionList)
+                {
+                    m_ConnectionList.Add(connection);
+                }
                 // One timer serves all connections and is created only once; later connections
                 // join the same ping cycle.
                 if (m_TimerKeepAlive == null)

@@ -69,9 +69,9 @@ namespace Melsarex.Teamshare
 
 
         /// <summary>
-        /// A single Receive call may return fewer than 16 bytes even on a healthy stream; that case
-        /// is reported as failure and the partial bytes are dropped. The out values are zeroed
-        /// first so they are defined on every path.
+        /// A single Receive call may return fewer than 16 bytes even on a healthy stream, so reading
+        /// goes on until the whole packet is in; a stream that ends first is reported as failure.
+        /// The out values are zeroed first so they are defined on every path.
         /// </summary>
         public static bool Receive(Socket socket, out int type, out int codeA, out int codeB, out int codeC)
         {
@@ -81,7 +81,11 @@ namespace Melsarex.Teamshare
             type = codeA = codeB = codeC = 0;
             try
             {
-                bytesCount = socket.Receive(package);
+                Int32 read;
+                while (bytesCount < 16 && (read = socket.Receive(package, bytesCount, 16 - bytesCount, SocketFlags.None)) > 0)
+                {
+                    bytesCount += read;
+                }
             }
             catch (Exception)
             {
