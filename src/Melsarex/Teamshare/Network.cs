@@ -87,7 +87,7 @@ namespace Melsarex.Teamshare
             if (m_ConnectionList != null)
             {
                 int index = 0;
-                bool foud = false;
+                bool found = false;
 
                 lock (m_ConnectionList)
                 {
@@ -96,12 +96,12 @@ namespace Melsarex.Teamshare
                         if (connection.Id == connectionId)
                         {
                             connection.Disconnect();
-                            foud = true;
+                            found = true;
                             break;
                         }
                         ++index;
                     }
-                    if (foud == true)
+                    if (found == true)
                     {
                         m_ConnectionList.RemoveAt(index);
                     }
