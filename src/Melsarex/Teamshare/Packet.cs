@@ -19,31 +19,31 @@ namespace Melsarex.Teamshare
         /// </summary>
         public static bool Send(Socket socket, int type, int A, int B, int C)
         {
-            Int32 pos1 = 0;
+            Int32 pos = 0;
             byte[] package = new byte[16];
 
-            byte[] a0 = System.BitConverter.GetBytes(type);
-            foreach (var b in a0)
+            byte[] bytes = System.BitConverter.GetBytes(type);
+            foreach (var b in bytes)
             {
-                package[pos1++] = b;
+                package[pos++] = b;
             }
 
-            a0 = System.BitConverter.GetBytes(A);
-            foreach (var b in a0)
+            bytes = System.BitConverter.GetBytes(A);
+            foreach (var b in bytes)
             {
-                package[pos1++] = b;
+                package[pos++] = b;
             }
 
-            a0 = System.BitConverter.GetBytes(B);
-            foreach (var b in a0)
+            bytes = System.BitConverter.GetBytes(B);
+            foreach (var b in bytes)
             {
-                package[pos1++] = b;
+                package[pos++] = b;
             }
 
-            a0 = System.BitConverter.GetBytes(C);
-            foreach (var b in a0)
+            bytes = System.BitConverter.GetBytes(C);
+            foreach (var b in bytes)
             {
-                package[pos1++] = b;
+                package[pos++] = b;
             }
 
 
