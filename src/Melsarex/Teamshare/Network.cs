@@ -32,7 +32,7 @@ namespace Melsarex.Teamshare
             }
         }
 
-        private System.Collections.Generic.List<Connection> m_ConnectionList = new System.Collections.Generic.List<Connection>();
+        private List<Connection> m_ConnectionList = new List<Connection>();
 
 
         public Network()
