@@ -168,14 +168,9 @@ namespace TeamshareServer
             if (Receive(client, out type, out codeA, out codeB, out codeC) == false ||
                 type != (int)EkitEnumerations.NETWORK_PACKET.AUTH)
                 return false;
-            int code = 0;
-            foreach (char c in m_Password)
-            {
-                code = code * 31 + c;
-            }
             bool granted = m_Password.Length == 0 ?
                 codeA == (int)EkitEnumerations.NETWORK_AUTHORIZATION.HANDSHAKE_SIMPLE :
-                codeA == (int)EkitEnumerations.NETWORK_AUTHORIZATION.HANDSHAKE_PASSWORD && codeB == code;
+                codeA == (int)EkitEnumerations.NETWORK_AUTHORIZATION.HANDSHAKE_PASSWORD && codeB == Connection.PasswordCode(m_Password);
             if (granted == false)
                 return false;
             Packet.Send(client, (int)EkitEnumerations.NETWORK_PACKET.REPLY, (int)Packet.HandShakeEnums.SERVER_REPLY, 0, 0);

@@ -78,18 +78,25 @@ namespace Melsarex.Teamshare
             }
             else
             {
-                // Both ends compute the same code from every character of the password.
-                int code = 0;
-                foreach (char c in passwd)
-                {
-                    code = code * 31 + c;
-                }
-                sent = Packet.Send(m_Socket, (int)EkitEnumerations.NETWORK_PACKET.AUTH, (int)EkitEnumerations.NETWORK_AUTHORIZATION.HANDSHAKE_PASSWORD, code, 0);
+                sent = Packet.Send(m_Socket, (int)EkitEnumerations.NETWORK_PACKET.AUTH, (int)EkitEnumerations.NETWORK_AUTHORIZATION.HANDSHAKE_PASSWORD, PasswordCode(passwd), 0);
             }
             if (sent == false || IsServerReply() == false)
                 return false;
 
             return Packet.Send(m_Socket, (int)EkitEnumerations.NETWORK_PACKET.REPLY, (int)Packet.HandShakeEnums.CLIENT_REPLY, 0, 0);
+        }
+
+        /// <summary>
+        /// What AUTH carries for a password; both ends compute it from every character.
+        /// </summary>
+        public static int PasswordCode(string passwd)
+        {
+            int code = 0;
+            foreach (char c in passwd)
+            {
+                code = code * 31 + c;
+            }
+            return code;
         }
 
         private bool IsServerReply()
